@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using Renci.SshNet;
 using MySqlConnector;
 using System.Data;
-using CalbeRa._5Service.Models;
 
 namespace CalbeRa._5Service
 {

@@ -250,7 +250,7 @@ namespace CalbeRa._5Service.BL
 
                 Dictionary<string, string> dValues = new Dictionary<string, string>();
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "USP_Fastag_Configuration_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "USP_Fastag_Configuration_Get", 0);
 
                 // With fewer than two tables, both stay empty and the method returns false through
                 // the not-found branch.
@@ -544,7 +544,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("IsUpload", clsResp.isUpload == false ? "0" : "1");
                 dValues.Add("OperationType", clsResp.OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "USP_Fastag_ApiTransaction_Get", 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "USP_Fastag_ApiTransaction_Get", 1);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -576,7 +576,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("IsUpload", clsResp.isUpload == false ? "0" : "1");
                 dValues.Add("OperationType", clsResp.OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "USP_Fastag_CashApiTransaction_Get", 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "USP_Fastag_CashApiTransaction_Get", 1);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -609,7 +609,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("IsUpload", clsResp.isUpload == false ? "0" : "1");
                 dValues.Add("OperationType", clsResp.OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "USP_Fastag_MCashApiTransaction_Get", 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "USP_Fastag_MCashApiTransaction_Get", 1);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -647,7 +647,7 @@ namespace CalbeRa._5Service.BL
                 string Query = "INSERT FastagTollReconciliation (ProjectID, PlazaID, TollRequestNo, FastagTransactionNumber, LaneTransactionNumber, TollZoneId, TransactionDateTime, TagId, TID, RequestTime" +
                               ")values(" + QuoteSql(Convert.ToString(dr["ProjectID"])) + ", " + QuoteSql(Convert.ToString(dr["PLAZAID"])) + ", " + QuoteSql(RequestNumber) + ", " + QuoteSql(Convert.ToString(dr["Txnid"])) + ", " + QuoteSql(HTransactionNumber) + ", " + QuoteSql(Convert.ToString(dr["PlazaCode"])) + ", '" + Convert.ToDateTime(dr["Txnts"]).ToString("yyyy-MM-dd HH:mm:ss.fff") + "', " + QuoteSql(Convert.ToString(dr["VehicleTagID"])) + ", " + QuoteSql(Convert.ToString(dr["VehicleTID"])) + ", '" + ReqTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "') ON DUPLICATE KEY UPDATE TagId=VALUES(TagId);" + queryUpdatePrepaid;
 
-                i = Logic.ExecuteIUQuery(Query, 1);
+                i = MySqlHelperDAL.ExecuteIUQuery(Query, 1);
 
                 if (i > 0)
                 {
@@ -691,7 +691,7 @@ namespace CalbeRa._5Service.BL
             {
                 string queryUpdatePrepaid = "UPDATE fasttagtransactionupload SET IsTagTfd = 0 WHERE Txnid  = " + QuoteSql(Txnid) + ";";
 
-                i = Logic.ExecuteIUQuery(queryUpdatePrepaid, 1);
+                i = MySqlHelperDAL.ExecuteIUQuery(queryUpdatePrepaid, 1);
 
                 if (i > 0)
                 {
@@ -721,7 +721,7 @@ namespace CalbeRa._5Service.BL
             {
                 string queryUpdatePrepaid = "UPDATE fastagcashtransactionupload SET IsTagTfd = 1 WHERE HTransactionNumber  = " + QuoteSql(HTransactionNumber) + ";";
 
-                i = Logic.ExecuteIUQuery(queryUpdatePrepaid, 1);
+                i = MySqlHelperDAL.ExecuteIUQuery(queryUpdatePrepaid, 1);
 
                 if (i > 0)
                 {
@@ -747,7 +747,7 @@ namespace CalbeRa._5Service.BL
                 // update time to whole seconds.
                 string queryUpdatePrepaid = "UPDATE fasttagmanualtransactionupload SET IsTagTfd = 1,RequestNumber=" + QuoteSql(RequestNumber) + ",RequestTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "' WHERE HTransactionNumber  = " + QuoteSql(HTransactionNumber) + ";";
 
-                i = Logic.ExecuteIUQuery(queryUpdatePrepaid, 1);
+                i = MySqlHelperDAL.ExecuteIUQuery(queryUpdatePrepaid, 1);
 
                 if (i > 0)
                 {
@@ -771,7 +771,7 @@ namespace CalbeRa._5Service.BL
 
             try
             {
-                i = Logic.ExecuteIUQuery(sqlStr, 1);
+                i = MySqlHelperDAL.ExecuteIUQuery(sqlStr, 1);
             }
             catch (Exception ex)
             {
@@ -806,7 +806,7 @@ namespace CalbeRa._5Service.BL
                 // the first row returned is used.
                 string cmd = "select * from FastagTagDeails where TAGID=" + QuoteSql(ReqType) + " or REGNUMBER=" + QuoteSql(ReqType);
 
-                dtResp = Logic.GetDataTableByQuery(cmd, 8);
+                dtResp = MySqlHelperDAL.GetDataTableByQuery(cmd, 8);
 
                 if (dtResp == null || dtResp.Rows.Count == 0)
                 {
@@ -823,7 +823,7 @@ namespace CalbeRa._5Service.BL
                     // the method then returns false.
                     cmd = "update lanetransactions set CARDID=" + QuoteSql(dtResp.Rows[0]["TAGID"].ToString()) + ", TIDNo=" + QuoteSql(dtResp.Rows[0]["TID"].ToString()) + ", VehicleNumber=" + QuoteSql(dtResp.Rows[0]["REGNUMBER"].ToString()) + ", TagClassID=" + Convert.ToInt32(dtResp.Rows[0]["VEHICLECLASS"].ToString().Replace("VC", "").Trim()).ToString() + " where LaneTransactionNumber='" + CHHTransactionID.ToString() + "'";
 
-                    int i = Logic.ExecuteIUQuery(cmd, 8);
+                    int i = MySqlHelperDAL.ExecuteIUQuery(cmd, 8);
 
                     if (i > 0)
                     {
@@ -861,7 +861,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("ReqStatus", clsResp.Result);
                 dValues.Add("OperationType", clsResp.OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_Fastag_ViolationRequest_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_Fastag_ViolationRequest_Get", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -898,7 +898,7 @@ namespace CalbeRa._5Service.BL
 
                     DataTable dtResp = new DataTable();
 
-                    DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_IU", 0);
+                    DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_IU", 0);
 
                     if (Ds != null && Ds.Tables.Count > 0)
                     {
@@ -933,7 +933,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("CCHTRANSACTIONID", "0");
                 dValues.Add("OperationType", "2");
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -972,7 +972,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("FastagReqFileID", FastagReqFileID.ToString());
                 dValues.Add("OperationType", OperationType.ToString());
 
-                iResult = Logic.ExecuteProcedure(dValues, "usp_FasTag_MergeBlacklist_IU", 2);
+                iResult = MySqlHelperDAL.ExecuteProcedure(dValues, "usp_FasTag_MergeBlacklist_IU", 2);
             }
             catch (Exception ex)
             {
@@ -1001,7 +1001,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
                 dValues.Add("OperationType", "1");
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -1045,7 +1045,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
                 dValues.Add("OperationType", "1");
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -1114,7 +1114,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
                 dValues.Add("OperationType", OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -1145,7 +1145,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
                 dValues.Add("OperationType", OperationType.ToString());
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, "usp_Fastag_GenerateValidation", 0);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_Fastag_GenerateValidation", 0);
 
                 if (Ds != null && Ds.Tables.Count > 0)
                 {
@@ -1183,7 +1183,7 @@ namespace CalbeRa._5Service.BL
                 // including an empty one, selects the _SI_IU variant.
                 var procedureNm = ConfigHelper.Config.IsCloseToll.Equals("0") ? "USP_Fastag_DataTransfer_IU" : "USP_Fastag_DataTransfer_SI_IU";
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, procedureNm, 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, procedureNm, 1);
 
                 if (Ds != null && Ds.Tables.Count > 0 && Ds.Tables[0].Rows.Count > 0)
                 {
@@ -1215,7 +1215,7 @@ namespace CalbeRa._5Service.BL
 
                 var procedureNm = ConfigHelper.Config.IsCloseToll.Equals("0") ? "USP_Fastag_CashDataTransfer_IU" : "USP_Fastag_CashDataTransfer_SI_IU";
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, procedureNm, 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, procedureNm, 1);
 
                 if (Ds != null && Ds.Tables.Count > 0 && Ds.Tables[0].Rows.Count > 0)
                 {
@@ -1247,7 +1247,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("TransactionNo", "1");
                 var procedureNm = ConfigHelper.Config.IsCloseToll.Equals("0") ? "USP_Fastag_MCashDataTransfer_IU" : "USP_Fastag_MCashDataTransfer_SI_IU";
 
-                DataSet Ds = Logic.GetDataTableByProcedure(dValues, procedureNm, 1);
+                DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, procedureNm, 1);
 
                 if (Ds != null && Ds.Tables.Count > 0 && Ds.Tables[0].Rows.Count > 0)
                 {
@@ -1515,7 +1515,7 @@ namespace CalbeRa._5Service.BL
 
                 dValues.Add("OperationType", "2");
 
-                int iRes = Logic.ExecuteProcedure(dValues, "usp_Fastag_RespChkTransactionUpdate_IU", 7);
+                int iRes = MySqlHelperDAL.ExecuteProcedure(dValues, "usp_Fastag_RespChkTransactionUpdate_IU", 7);
 
                 // A result of zero still counts as updated for logging.
                 if(iRes >= 0)

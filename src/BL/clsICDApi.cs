@@ -7,11 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mime;
 using System.Threading;
-using CalbeRa._5Service.Bank;
-using CalbeRa._5Service.DL;
 using CalbeRa._5Service.Helper;
-using CalbeRa._5Service.Helper.ConfigHelper;
-using static CalbeRa._5Service.Helper.Encryptdecrypt;
 
 #endregion
 
@@ -611,7 +607,7 @@ namespace CalbeRa._5Service.BL
                             // ago. At 10:00:00 the window runs from 10:00:00 the previous day to
                             // 09:58:00. Newer rows wait at least two minutes; older ones are no
                             // longer checked.
-                            DataTable dt = Logic.GetDataTableByQuery("select FastagTransactionNumber from fastagtollreconciliation where ifnull(Result,'')='' AND RequestTime between  '" + DateTime.Now.AddHours(-24).ToString("yyyy-MM-dd HH:mm:ss") + "' AND '" + DateTime.Now.AddSeconds(-120).ToString("yyyy-MM-dd HH:mm:ss") + "';", 7);
+                            DataTable dt = MySqlHelperDAL.GetDataTableByQuery("select FastagTransactionNumber from fastagtollreconciliation where ifnull(Result,'')='' AND RequestTime between  '" + DateTime.Now.AddHours(-24).ToString("yyyy-MM-dd HH:mm:ss") + "' AND '" + DateTime.Now.AddSeconds(-120).ToString("yyyy-MM-dd HH:mm:ss") + "';", 7);
                             if (dt != null && dt.Rows.Count > 0)
                             {
                                 foreach (DataRow dr in dt.Rows)
@@ -764,7 +760,7 @@ namespace CalbeRa._5Service.BL
                             ReqChkTxnTime = 0;
                             string strFTxn = "";
 
-                            DataTable dt = Logic.GetDataTableByQuery("select FastagTransactionNumber from fastagtollreconciliation where ifnull(Result,'')='' AND RequestTime between  '" + DateTime.Now.AddHours(-24).ToString("yyyy-MM-dd HH:mm:ss") + "' AND '" + DateTime.Now.AddSeconds(-120).ToString("yyyy-MM-dd HH:mm:ss") + "';", 7);
+                            DataTable dt = MySqlHelperDAL.GetDataTableByQuery("select FastagTransactionNumber from fastagtollreconciliation where ifnull(Result,'')='' AND RequestTime between  '" + DateTime.Now.AddHours(-24).ToString("yyyy-MM-dd HH:mm:ss") + "' AND '" + DateTime.Now.AddSeconds(-120).ToString("yyyy-MM-dd HH:mm:ss") + "';", 7);
                             if (dt != null && dt.Rows.Count > 0)
                             {
                                 foreach (DataRow dr in dt.Rows)
