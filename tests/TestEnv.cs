@@ -83,6 +83,30 @@ namespace CalbeRa._5Service.Tests
             return long.Parse(DateTime.Now.ToString("yyMMddHHmmssfff"));
         }
 
+        private static DateTime lastLaneTime;
+
+        /// <summary>
+        /// Inserts a lane transaction as the lane system does. Each gets its own second, so the
+        /// gateway transaction id made from lane and time is new.
+        /// </summary>
+        public static long Lane(int paymentType, string cardId = "", string tid = "", string vehicle = "MH04AB1234", int manual = 0, int tagClass = 4)
+        {
+            DateTime now = DateTime.Now;
+            DateTime time = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
+            lastLaneTime = time > lastLaneTime ? time : lastLaneTime.AddSeconds(1);
+            long number = NewNumber();
+            Exec("insert into lanetransactions (LaneTransactionNumber, PlazaID, LaneID, TransactionDateTime, PaymentType, IsManualFastag, CARDID, TIDNo, VehicleNumber, TagClassID, Fare) values (@p0, 1, 1, @p1, @p2, @p3, @p4, @p5, @p6, @p7, 100)",
+                number, lastLaneTime, paymentType, manual, cardId, tid, vehicle, tagClass);
+            return number;
+        }
+
+        /// <summary>The queued row of a lane transaction in an upload table, or null.</summary>
+        public static DataRow Queued(string table, long number)
+        {
+            DataTable dt = Query("select * from " + table + " where HTransactionNumber = @p0", number);
+            return dt.Rows.Count > 0 ? dt.Rows[0] : null;
+        }
+
         public static long GatewayMark()
         {
             return File.Exists(GatewayRecord) ? new FileInfo(GatewayRecord).Length : 0;
