@@ -40,81 +40,50 @@ BEGIN
     SELECT m.DefaultValue FROM mbelrototabletype m WHERE m.TypeID = 40 AND m.MTTTID = 1;
 END //
 
--- Transfers: lane transactions not yet queued go into their upload table (IsTagTfd 0).
--- _IU for open toll, _SI_IU (closed toll) also carries the entry plaza and time.
+-- Transfers: lane transactions not yet queued go into the upload table of their payment type
+-- (IsTagTfd 0); tag and manual ones once their tag is known (CARDID filled, e.g. by the
+-- tag-details job). The closed-toll _SI_IU variants also carry the entry plaza and time.
 -- TransactionNo is not used. Each returns one row: the number of rows queued.
+DROP PROCEDURE IF EXISTS fastag_Transfer //
+CREATE PROCEDURE fastag_Transfer(IN vPaymentType INT, IN vClosed INT)
+BEGIN
+    IF vPaymentType = 1 THEN
+        INSERT IGNORE INTO fasttagtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
+        SELECT d.LaneTransactionNumber, d.Txnid,
+               REPLACE(REPLACE(d.Document, '{EntryTxn}', IF(vClosed, d.EntryTxn, '')), '{EntryPlaza}', IF(vClosed, d.EntryPlaza, ''))
+        FROM vw_fastag_payrequest d
+        WHERE d.PaymentType = 1 AND d.CARDID <> ''
+          AND NOT EXISTS (SELECT 1 FROM fasttagtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
+    ELSEIF vPaymentType = 2 THEN
+        INSERT IGNORE INTO fastagcashtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
+        SELECT d.LaneTransactionNumber, d.Txnid,
+               REPLACE(REPLACE(d.Document, '{EntryTxn}', IF(vClosed, d.EntryTxn, '')), '{EntryPlaza}', IF(vClosed, d.EntryPlaza, ''))
+        FROM vw_fastag_payrequest d
+        WHERE d.PaymentType = 2
+          AND NOT EXISTS (SELECT 1 FROM fastagcashtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
+    ELSE
+        INSERT IGNORE INTO fasttagmanualtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
+        SELECT d.LaneTransactionNumber, d.Txnid,
+               REPLACE(REPLACE(d.Document, '{EntryTxn}', IF(vClosed, d.EntryTxn, '')), '{EntryPlaza}', IF(vClosed, d.EntryPlaza, ''))
+        FROM vw_fastag_payrequest d
+        WHERE d.PaymentType = 3 AND d.CARDID <> ''
+          AND NOT EXISTS (SELECT 1 FROM fasttagmanualtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
+    END IF;
+    SELECT ROW_COUNT() AS Transferred;
+END //
+
 DROP PROCEDURE IF EXISTS USP_Fastag_DataTransfer_IU //
-CREATE PROCEDURE USP_Fastag_DataTransfer_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fasttagtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', ''), '{EntryPlaza}', '')
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 1 AND d.CARDID <> ''
-      AND NOT EXISTS (SELECT 1 FROM fasttagtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
-
+CREATE PROCEDURE USP_Fastag_DataTransfer_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(1, 0) //
 DROP PROCEDURE IF EXISTS USP_Fastag_DataTransfer_SI_IU //
-CREATE PROCEDURE USP_Fastag_DataTransfer_SI_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fasttagtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', d.EntryTxn), '{EntryPlaza}', d.EntryPlaza)
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 1 AND d.CARDID <> ''
-      AND NOT EXISTS (SELECT 1 FROM fasttagtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
-
+CREATE PROCEDURE USP_Fastag_DataTransfer_SI_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(1, 1) //
 DROP PROCEDURE IF EXISTS USP_Fastag_CashDataTransfer_IU //
-CREATE PROCEDURE USP_Fastag_CashDataTransfer_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fastagcashtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', ''), '{EntryPlaza}', '')
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 2
-      AND NOT EXISTS (SELECT 1 FROM fastagcashtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
-
+CREATE PROCEDURE USP_Fastag_CashDataTransfer_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(2, 0) //
 DROP PROCEDURE IF EXISTS USP_Fastag_CashDataTransfer_SI_IU //
-CREATE PROCEDURE USP_Fastag_CashDataTransfer_SI_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fastagcashtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', d.EntryTxn), '{EntryPlaza}', d.EntryPlaza)
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 2
-      AND NOT EXISTS (SELECT 1 FROM fastagcashtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
-
--- Manual transactions go once their tag is known (CARDID filled, e.g. by the tag-details job).
+CREATE PROCEDURE USP_Fastag_CashDataTransfer_SI_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(2, 1) //
 DROP PROCEDURE IF EXISTS USP_Fastag_MCashDataTransfer_IU //
-CREATE PROCEDURE USP_Fastag_MCashDataTransfer_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fasttagmanualtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', ''), '{EntryPlaza}', '')
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 3 AND d.CARDID <> ''
-      AND NOT EXISTS (SELECT 1 FROM fasttagmanualtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
-
+CREATE PROCEDURE USP_Fastag_MCashDataTransfer_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(3, 0) //
 DROP PROCEDURE IF EXISTS USP_Fastag_MCashDataTransfer_SI_IU //
-CREATE PROCEDURE USP_Fastag_MCashDataTransfer_SI_IU(IN TransactionNo VARCHAR(20))
-BEGIN
-    INSERT IGNORE INTO fasttagmanualtransactionupload (HTransactionNumber, Txnid, TransactionDetails)
-    SELECT d.LaneTransactionNumber, d.Txnid,
-           REPLACE(REPLACE(d.Document, '{EntryTxn}', d.EntryTxn), '{EntryPlaza}', d.EntryPlaza)
-    FROM vw_fastag_payrequest d
-    WHERE d.PaymentType = 3 AND d.CARDID <> ''
-      AND NOT EXISTS (SELECT 1 FROM fasttagmanualtransactionupload u WHERE u.HTransactionNumber = d.LaneTransactionNumber);
-    SELECT ROW_COUNT() AS Transferred;
-END //
+CREATE PROCEDURE USP_Fastag_MCashDataTransfer_SI_IU(IN TransactionNo VARCHAR(20)) CALL fastag_Transfer(3, 1) //
 
 -- Upload queues. 1: pending rows; 2: mark CCHTRANSACTIONID (the lane number) with IsUpload;
 -- 4 (tag queue only): lane tag transactions whose tag details are wanted.
