@@ -225,6 +225,14 @@ namespace CalbeRa._5Service.Tests
             var sent = TestEnv.Received(mark, "ReqPay").Single();
             Assert.Equal("PLZ1", sent.GetProperty("client_id").GetString());
             Assert.Equal("plaza-secret", sent.GetProperty("client_secret").GetString());
+
+            long cash = TestEnv.Lane(2);
+            clsCommon.CashDataTransfer();
+            string cashDetails = TestEnv.Queued("fastagcashtransactionupload", cash)["TransactionDetails"].ToString();
+            objApi = new clsApiResponse { TollRequestNo = TestEnv.NewNumber() };
+            objApi = clsBankApi.UploadCashTransactionDetailsUsigApi(objApi, cashDetails.Replace("$TollRequestNo", objApi.TollRequestNo.ToString()));
+            Assert.True(objApi.isUpload);
+            Assert.Equal("/etc/ReqCashPay", TestEnv.Received(mark, "ReqCashPay").Single().GetProperty("path").GetString());
         }
     }
 }

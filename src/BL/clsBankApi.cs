@@ -223,7 +223,7 @@ namespace CalbeRa._5Service.BL
                             StringContent content = new StringContent(signedXml, Encoding.UTF8, "application/xml");
                             httpClient.Timeout = TimeSpan.FromSeconds(3);
 
-                            var postTask = httpClient.PostAsync(clsSOLRIVIOGlobal.ReqPayApiPath, content);
+                            var postTask = httpClient.PostAsync(clsSOLRIVIOGlobal.ReqCashPayApiPath, content);
                             postTask.Wait();
 
                             string json = postTask.Result.Content.ReadAsStringAsync().Result;
