@@ -130,6 +130,8 @@ namespace CalbeRa._5Service.Tests
         public void IssuerListIsSavedFromTheReply()
         {
             JsonElement sent = pass.Sent("ReqListParticipant");
+            // It goes on the first pass with the other scheduled requests: that pass sent one heartbeat.
+            Assert.Single(TestEnv.Received(pass.Mark, "ReqHeartBeat"));
             Assert.True(File.Exists(clsSOLRIVIOGlobal.TransactionsPath + "/RespListParticipants/" + DateTime.Now.ToString("dd-MM-yyyy") + "/" + ScheduledPass.MsgId(sent) + ".xml"));
             foreach (string line in File.ReadAllLines(Path.Combine(TestEnv.RepoRoot, "stubs/participants.csv")).Skip(1))
             {

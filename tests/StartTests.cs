@@ -41,6 +41,7 @@ namespace CalbeRa._5Service.Tests
         {
             TestEnv.Start();
             TestEnv.Exec("update mbelrototabletype set ShortDesc = 'LPICTest' where TypeID = 39 and MTTTID = 1");
+            TestEnv.Exec("update fastagapi set DefaultReqTime = APIID where APIID in (12, 13)");
             try
             {
                 TestEnv.Start();
@@ -48,8 +49,11 @@ namespace CalbeRa._5Service.Tests
             finally
             {
                 TestEnv.Exec("update mbelrototabletype set ShortDesc = 'LPICImage' where TypeID = 39 and MTTTID = 1");
+                TestEnv.Exec("update fastagapi set DefaultReqTime = 1 where APIID in (12, 13)");
             }
             Assert.Equal("LPICTest", ConfigHelper.Config.LPICImage);
+            // Each API row sets its own intervals: cash (11) and tag pay (1) keep theirs.
+            Assert.Equal(new[] { 1, 1, 12, 12, 13 }, new[] { clsSOLRIVIOGlobal.ReqCashPayTime, clsSOLRIVIOGlobal.ReqPayApiTime, clsSOLRIVIOGlobal.ReqIssuerTime, clsICDApi.ReqIssuerTime, clsSOLRIVIOGlobal.ReqPayMApiTime });
             Assert.True(clsSOLRIVIOGlobal.IsThreadStart);
             Assert.Equal(1, clsSOLRIVIOGlobal.PlazaId);
             Assert.Equal("/var/tmp/plaza//Transactions", clsSOLRIVIOGlobal.TransactionsPath);

@@ -434,9 +434,9 @@ namespace CalbeRa._5Service.BL
 
                                         clsSOLRIVIOGlobal.ReqIssuerApiPath = Convert.ToString(dr["APIPath"]);
                                         int tm12 = Convert.ToInt32(dr["DefaultReqTime"]);
-                                        clsSOLRIVIOGlobal.ReqCashPayTime = tm12;
-
                                         clsSOLRIVIOGlobal.ReqIssuerTime = tm12;
+
+                                        clsICDApi.ReqIssuerTime = tm12;
                                         clsSOLRIVIOGlobal.ReqIssuerStatus = Convert.ToBoolean(dr["Active"]);
                                         clsSOLRIVIOGlobal.ReqIssuerOptType = Convert.ToInt32(dr["FastagReqFileID"]);
 
@@ -446,7 +446,7 @@ namespace CalbeRa._5Service.BL
 
                                         clsSOLRIVIOGlobal.ReqPayMApiPath = Convert.ToString(dr["APIPath"]);
                                         int tm13 = Convert.ToInt32(dr["DefaultReqTime"]);
-                                        clsSOLRIVIOGlobal.ReqPayApiTime = tm13;
+                                        clsSOLRIVIOGlobal.ReqPayMApiTime = tm13;
 
                                         clsICDApi.ReqPayMApiTime = tm13;
                                         clsSOLRIVIOGlobal.ReqPayMApiStatus = Convert.ToBoolean(dr["Active"]);

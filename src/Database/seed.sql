@@ -11,8 +11,8 @@ VALUES (1, 1, '536743', 'Plaza', 'Project', 'PLZA',
 
 REPLACE INTO fastaglane (PlazaID, LaneID) VALUES (1, 1), (1, 2), (1, 3), (1, 4);
 
--- DefaultReqTime: passes between requests (12 is 0: its counter starts at 0; 3 is the
--- minute interval of the query exception list, sent when minute % 5 = 2).
+-- DefaultReqTime: passes between requests (3 is the minute interval of the query exception
+-- list, sent when minute % 5 = 2).
 REPLACE INTO fastagapi (APIID, APIPath, DefaultReqTime, Active, FastagReqFileID, OperationTime) VALUES
     (1,  'http://127.0.0.1:18080/etc/ReqPay',                1, 1, 1,  '00:00:00'),
     (2,  'http://127.0.0.1:18080/etc/ReqGetException',       1, 1, 2,  '00:05:00'),
@@ -25,7 +25,7 @@ REPLACE INTO fastagapi (APIID, APIPath, DefaultReqTime, Active, FastagReqFileID,
     (9,  'http://127.0.0.1:18080/etc/ReqChkTxn',             1, 1, 9,  '00:00:00'),
     (10, 'http://127.0.0.1:18080/etc/ReqHeartBeat',          1, 1, 10, '00:00:00'),
     (11, 'http://127.0.0.1:18080/etc/ReqCashPay',            1, 1, 11, '00:00:00'),
-    (12, 'http://127.0.0.1:18080/etc/ReqListParticipant',    0, 1, 12, '00:00:00'),
+    (12, 'http://127.0.0.1:18080/etc/ReqListParticipant',    1, 1, 12, '00:00:00'),
     (13, 'http://127.0.0.1:18080/etc/ReqPayM',               1, 1, 13, '00:00:00'),
     (14, 'http://127.0.0.1:18080/etc/ReqTagDetails',         1, 1, 8,  '00:00:00');
 
