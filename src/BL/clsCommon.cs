@@ -67,7 +67,7 @@ namespace CalbeRa._5Service.BL
 
                 stream = File.Open(path, FileMode.Append);
 
-                StreamWriter writer = new StreamWriter(stream);
+                using StreamWriter writer = new StreamWriter(stream);
 
                 writer.Write(data);
 

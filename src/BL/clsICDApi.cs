@@ -744,7 +744,7 @@ namespace CalbeRa._5Service.BL
 
         /// <summary>
         /// Dedicated check-transaction loop, with the same selection as in BlacklistRequestFromApi.
-        /// Exceptions are dropped without logging, and the counter still advances.
+        /// Exceptions are logged, and the counter still advances.
         /// </summary>
         public static void CheckTransactionRequestFromApi()
         {
@@ -804,7 +804,7 @@ namespace CalbeRa._5Service.BL
                 }
                 catch (Exception ex)
                 {
-
+                    Common.WriteLog("CheckTransactionRequestFromApi() " + ex.Message, false, 7);
                 }
                 if (clsSOLRIVIOGlobal.ReqChkTxnStatus.Equals(true))
                     ReqChkTxnTime++;
