@@ -177,7 +177,7 @@ namespace CalbeRa._5Service
                 // IsCloseToll and IsNH2 are kept as trimmed strings, not parsed to numbers.
                 ConfigHelper.Config.IsCloseToll = ConfigHelper.Config.Configuration.GetSection("IsCloseToll").Value.Trim();
                 ConfigHelper.Config.IsReqCashPay = Convert.ToInt32(ConfigHelper.Config.Configuration.GetSection("IsReqCashPay").Value.Trim());
-                ConfigHelper.Config.IsNH2 = Convert.ToString(ConfigHelper.Config.Configuration.GetSection("IsNH2").Value.Trim());
+                ConfigHelper.Config.IsNH2 = ConfigHelper.Config.Configuration.GetSection("IsNH2").Value.Trim();
                 ConfigHelper.Config.IsSftpDiscFocefully = Convert.ToInt32(ConfigHelper.Config.Configuration.GetSection("IsSftpDiscFocefully").Value.Trim());
 
                 ConfigHelper.Config.IsReqPayM = Convert.ToInt32(ConfigHelper.Config.Configuration.GetSection("IsReqPayM").Value.Trim());

@@ -91,12 +91,12 @@ namespace CalbeRa._5Service.BL
                                     // then number, for example "StatusCode=BadRequest(400),
                                     // Message=...".
                                     clsApi.RequestError = "StatusCode=" + statusCode + "(" + iStatusCode + "), Message=" + json;
-                                    Common.WriteLog("UploadTransactionDetailsUsigApi(_) " + clsApi.RequestError + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID.ToString(), false, 1);
+                                    Common.WriteLog("UploadTransactionDetailsUsigApi(_) " + clsApi.RequestError + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID, false, 1);
                                 }
                             }
                             catch (Exception exInner)
                             {
-                                Common.WriteLog("UploadTransactionDetailsUsigApi(1) " + exInner.ToString() + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID.ToString(), false, 1);
+                                Common.WriteLog("UploadTransactionDetailsUsigApi(1) " + exInner.ToString() + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID, false, 1);
                             }
                         }
                     }
@@ -154,7 +154,7 @@ namespace CalbeRa._5Service.BL
                 clsApi.isUpload = false;
                 clsApi.ResponseTime = DateTime.Now;
                 clsApi.RequestError = ex.Message;
-                Common.WriteLog("UploadTransactionDetailsUsigApi() " + ex.ToString() + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID.ToString(), false, 1);
+                Common.WriteLog("UploadTransactionDetailsUsigApi() " + ex.ToString() + ", TollRequestNo.=" + clsApi.TollRequestNo.ToString() + ", HTransactionNumber=" + clsApi.CCHTRANSACTIONID, false, 1);
             }
 
             return clsApi;

@@ -176,14 +176,14 @@ namespace CalbeRa._5Service.BL
                             // false.
                             foreach (var item in eleStatus.Elements("Status"))
                             {
-                                clsRespTag.T_result = item.Attribute("result").Value.ToString();
+                                clsRespTag.T_result = item.Attribute("result").Value;
 
                                 if (clsRespTag.T_result.ToUpper().Equals("SUCCESS"))
                                 {
                                     isValid = true;
                                 }
 
-                                clsRespTag.v_errCode = item.Attribute("errCode").Value.ToString();
+                                clsRespTag.v_errCode = item.Attribute("errCode").Value;
 
                                 if (clsRespTag.v_errCode.Equals("305") || clsRespTag.v_errCode.Equals("306"))
                                 {
@@ -810,7 +810,7 @@ namespace CalbeRa._5Service.BL
 
                 if (dtResp == null || dtResp.Rows.Count == 0)
                 {
-                    Common.WriteLog("GetTagDetails() Data not found for " + ReqType.ToString(), true, 8);
+                    Common.WriteLog("GetTagDetails() Data not found for " + ReqType, true, 8);
                 }
                 else
                 {
@@ -998,7 +998,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("ProjectID", "1");
                 dValues.Add("PlazaID", clsSOLRIVIOGlobal.PlazaId.ToString());
                 dValues.Add("FastagReq_FileID", FastagReqFileID.ToString());
-                dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
+                dValues.Add("CCHTRANSACTIONID", CHHTransactionID);
                 dValues.Add("OperationType", "1");
 
                 DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
@@ -1042,7 +1042,7 @@ namespace CalbeRa._5Service.BL
                 dValues.Add("ProjectID", "1");
                 dValues.Add("PlazaID", clsSOLRIVIOGlobal.PlazaId.ToString());
                 dValues.Add("FastagReq_FileID", FastagReqFileID.ToString());
-                dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
+                dValues.Add("CCHTRANSACTIONID", CHHTransactionID);
                 dValues.Add("OperationType", "1");
 
                 DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_FasTag_RequestBlacklist_Get", 0);
@@ -1142,7 +1142,7 @@ namespace CalbeRa._5Service.BL
             {
                 Dictionary<string, string> dValues = new Dictionary<string, string>();
 
-                dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
+                dValues.Add("CCHTRANSACTIONID", CHHTransactionID);
                 dValues.Add("OperationType", OperationType.ToString());
 
                 DataSet Ds = MySqlHelperDAL.GetDataTableByProcedure(dValues, "usp_Fastag_GenerateValidation", 0);
@@ -1440,13 +1440,13 @@ namespace CalbeRa._5Service.BL
                         // then skipped.
                         foreach (var item in eleStatus.Elements("Status"))
                         {
-                            clsRespTag.T_errCode = item.Attribute("errCode").Value.ToString();
-                            clsRespTag.T_laneId = (string)item.Attribute("laneId").Value;
-                            clsRespTag.T_plazaId = (string)item.Attribute("plazaId").Value;
-                            clsRespTag.T_result = (string)item.Attribute("result").Value;
-                            clsRespTag.T_settleDate = (string)item.Attribute("settleDate").Value;
-                            clsRespTag.T_txnDate = (string)item.Attribute("txnDate").Value;
-                            clsRespTag.T_txnID = (string)item.Attribute("txnId").Value;
+                            clsRespTag.T_errCode = item.Attribute("errCode").Value;
+                            clsRespTag.T_laneId = item.Attribute("laneId").Value;
+                            clsRespTag.T_plazaId = item.Attribute("plazaId").Value;
+                            clsRespTag.T_result = item.Attribute("result").Value;
+                            clsRespTag.T_settleDate = item.Attribute("settleDate").Value;
+                            clsRespTag.T_txnDate = item.Attribute("txnDate").Value;
+                            clsRespTag.T_txnID = item.Attribute("txnId").Value;
                         }
 
                         // Descendants finds Status elements at any depth under Resp, and every
@@ -1455,7 +1455,7 @@ namespace CalbeRa._5Service.BL
 
                         foreach (var item in eleTxnList1.Elements("TxnList"))
                         {
-                            clsRespTag.T1_errCode = (string)item.Attribute("errCode").Value;
+                            clsRespTag.T1_errCode = item.Attribute("errCode").Value;
 
                             // Error 305 or 306 stops the loop and keeps the fields from earlier
                             // TxnList entries. The database write below still runs.
@@ -1465,13 +1465,13 @@ namespace CalbeRa._5Service.BL
                                 break;
                             }
 
-                            clsRespTag.T1_txnReaderTime = (string)item.Attribute("txnReaderTime").Value;
-                            clsRespTag.T1_txnReceivedTime = (string)item.Attribute("txnReceivedTime").Value;
-                            clsRespTag.T1_txnStatus = (string)item.Attribute("txnStatus").Value;
-                            clsRespTag.T1_txnType = (string)item.Attribute("txnType").Value;
-                            clsRespTag.T1_TollFare = (string)item.Attribute("TollFare").Value;
-                            clsRespTag.T1_VehicleClass = (string)item.Attribute("VehicleClass").Value;
-                            clsRespTag.T1_RegNumber = (string)item.Attribute("RegNumber").Value;
+                            clsRespTag.T1_txnReaderTime = item.Attribute("txnReaderTime").Value;
+                            clsRespTag.T1_txnReceivedTime = item.Attribute("txnReceivedTime").Value;
+                            clsRespTag.T1_txnStatus = item.Attribute("txnStatus").Value;
+                            clsRespTag.T1_txnType = item.Attribute("txnType").Value;
+                            clsRespTag.T1_TollFare = item.Attribute("TollFare").Value;
+                            clsRespTag.T1_VehicleClass = item.Attribute("VehicleClass").Value;
+                            clsRespTag.T1_RegNumber = item.Attribute("RegNumber").Value;
                         }
                     }
                     else
@@ -1502,7 +1502,7 @@ namespace CalbeRa._5Service.BL
             {
                 Dictionary<string, string> dValues = new Dictionary<string, string>();
 
-                dValues.Add("CCHTRANSACTIONID", CHHTransactionID.ToString());
+                dValues.Add("CCHTRANSACTIONID", CHHTransactionID);
                 dValues.Add("TollZoneId", clsRespTag.T_plazaId);
                 dValues.Add("RespCode", clsRespTag.r_respCode);
                 dValues.Add("Result", clsRespTag.T_result);
