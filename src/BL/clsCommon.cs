@@ -1365,8 +1365,6 @@ namespace CalbeRa._5Service.BL
         {
             ResTagDetails clsRespTag = new ResTagDetails();
             bool isValid = true;
-            bool isValid1 = false;
-            bool isValid2 = false;
 
             try
             {
@@ -1433,8 +1431,6 @@ namespace CalbeRa._5Service.BL
                     var eleStatus = from xml in xmlPayloadDataElement.Elements("Txn").Elements("Resp").Descendants("TxnStatusReqList") select xml;
                     if (eleStatus != null && isValid)
                     {
-                        isValid2 = true;
-
                         // Each Status overwrites these fields, so the last Status wins. A Status
                         // missing any of these attributes throws, and the database write below is
                         // then skipped.

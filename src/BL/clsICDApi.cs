@@ -139,11 +139,11 @@ namespace CalbeRa._5Service.BL
                                     {
                                         if (ismanrow == true)
                                         {
-                                            int ret = clsCommon.UpdateTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
+                                            clsCommon.UpdateTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
                                         }
                                         else
                                         {
-                                            DataTable dt = clsCommon.GetAndUpdateTransaction(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                            clsCommon.GetAndUpdateTransaction(clsSOLRIVIOGlobal.ServerConString, objApi);
                                         }
 
                                     }
@@ -354,7 +354,7 @@ namespace CalbeRa._5Service.BL
 
                                     if (objApi.isUpload)
                                     {
-                                        int ret = clsCommon.UpdateMCashTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
+                                        clsCommon.UpdateMCashTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
                                     }
 
                                 }
@@ -435,7 +435,7 @@ namespace CalbeRa._5Service.BL
 
                                     if (objApi.isUpload)
                                     {
-                                        int ret = clsCommon.UpdateCashTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
+                                        clsCommon.UpdateCashTransactionStatus(dr, objApi.TollRequestNo.ToString(), objApi.CCHTRANSACTIONID, objApi.RequestTime);
                                     }
 
                                 }
@@ -509,7 +509,7 @@ namespace CalbeRa._5Service.BL
                                     Common.WriteLog("ReqGetException, " + (objApi.isUpload ? "Requested successfully." : "Request Failled.") + " msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 2);
                                     // The request is recorded after the call, whether it succeeded
                                     // or failed.
-                                    bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                    clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                                 }
                             }
@@ -535,7 +535,7 @@ namespace CalbeRa._5Service.BL
                                 // and differ only in operation type.
                                 objApi = clsBankApi.RequestUsigApi(objApi, clsSOLRIVIOGlobal.ReqQueryExceptionListApiPath, ReqData);
                                 Common.WriteLog("ReqExemption, " + (objApi.isUpload ? "Requested successfully." : "Request Failled.") + " msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 2);
-                                bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                             }
                         }
@@ -558,7 +558,7 @@ namespace CalbeRa._5Service.BL
                                 objApi.ReqFor = "ReqDiscount";
                                 objApi = clsBankApi.RequestUsigApi(objApi, clsSOLRIVIOGlobal.ReqQueryExceptionListApiPath, ReqData);
                                 Common.WriteLog("ReqDiscount, " + (objApi.isUpload ? "Requested successfully." : "Request Failled.") + " msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 2);
-                                bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                             }
                         }
@@ -636,7 +636,7 @@ namespace CalbeRa._5Service.BL
                                             clsCommon.SaveFileToNotePad(clsSOLRIVIOGlobal.TransactionsPath + ConfigHelper.Config.Seperator + "RespChkTxn", objApi.TollRequestNo.ToString(), objApi.Result);
                                             clsCommon.UpdateTransactionStatus(objApi.Result, strFTxn);
                                         }
-                                        bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                        clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
                                         Thread.Sleep(100);
                                     }
                                     // Each row costs at least 1 s, or 1.1 s when a request is
@@ -668,7 +668,7 @@ namespace CalbeRa._5Service.BL
                                 objApi.ReqFor = "ReqHB";
                                 objApi = clsBankApi.RequestUsigApi(objApi, clsSOLRIVIOGlobal.ReqHBApiPath, ReqData);
                                 Common.WriteLog("ReqHB, " + (objApi.isUpload ? "Requested successfully." : "Request Failled.") + " msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 3);
-                                bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                             }
                         }
@@ -709,7 +709,7 @@ namespace CalbeRa._5Service.BL
                                 }
 
                                 Common.WriteLog("ReqIssuer, " + (objApi.isUpload ? "Requested successfully." : "Request Failled.") + " msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 10);
-                                bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                             }
                         }
@@ -793,7 +793,7 @@ namespace CalbeRa._5Service.BL
                                                 clsCommon.UpdateTransactionStatusIsTagTfd(ReqData, strFTxn);
                                             }
                                         }
-                                        bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                                        clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
                                         Thread.Sleep(100);
                                     }
                                     Thread.Sleep(1000);
@@ -919,9 +919,7 @@ namespace CalbeRa._5Service.BL
                         int m = Convert.ToInt32(dr["IsManualFastag"]);
                         string strTagID = m.Equals(1) ? Convert.ToString(dr["VehicleNumber"]) : Convert.ToString(dr["CARDID"]);
 
-                        bool mcard1Fastag = true;
-                        if (mcard1Fastag)
-                            GetTagDetails(dr["LaneTransactionNumber"].ToString(), strTagID);
+                        GetTagDetails(dr["LaneTransactionNumber"].ToString(), strTagID);
 
                         Thread.Sleep(200);
                     }
@@ -963,7 +961,7 @@ namespace CalbeRa._5Service.BL
                             Common.WriteLog("ReqTagStatus, " + TagID + " Response not found. msgid=" + objApi.TollRequestNo.ToString() + "," + objApi.RequestStatus, objApi.isUpload, 8);
                         }
                     }
-                    bool IsSave = clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
+                    clsCommon.GenerateRequest(clsSOLRIVIOGlobal.ServerConString, objApi);
 
                 }
                 else
@@ -1390,7 +1388,7 @@ namespace CalbeRa._5Service.BL
                         if (objApiResp.isUpload)
                         {
                             objApiResp.OperationType = 2;
-                            DataTable dt = clsCommon.GetAndUpdateViolationTransaction(clsSOLRIVIOGlobal.ServerConString, objApiResp);
+                            clsCommon.GetAndUpdateViolationTransaction(clsSOLRIVIOGlobal.ServerConString, objApiResp);
                         }
 
                         Thread.Sleep(10);
