@@ -398,15 +398,15 @@ namespace CalbeRa._5Service.BL
                             // No client certificate is attached. The callback accepts the server
                             // certificate only when there are no policy errors, which is the same
                             // outcome as default validation.
-                            HttpClientHandler httpClientHandler1 = new HttpClientHandler();
+                            HttpClientHandler httpClientHandler = new HttpClientHandler();
 
-                            httpClientHandler1.ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
+                            httpClientHandler.ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
                             {
 
                                 return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                             };
 
-                            using (httpClient = new HttpClient(httpClientHandler1))
+                            using (httpClient = new HttpClient(httpClientHandler))
                             {
 
                                 StringContent content = new StringContent(signedXml, Encoding.UTF8, "application/xml");
@@ -513,15 +513,15 @@ namespace CalbeRa._5Service.BL
                     if (Convert.ToString(clsSOLRIVIOGlobal.ClientID).Length < 2)
                     {
 
-                        HttpClientHandler httpClientHandler1 = new HttpClientHandler();
+                        HttpClientHandler httpClientHandler = new HttpClientHandler();
 
-                        httpClientHandler1.ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
+                        httpClientHandler.ServerCertificateCustomValidationCallback = (sender, cert, chain, sslPolicyErrors) =>
                         {
 
                             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                         };
 
-                        using (httpClient = new HttpClient(httpClientHandler1))
+                        using (httpClient = new HttpClient(httpClientHandler))
                         {
 
                             StringContent content = new StringContent(signedXml, Encoding.UTF8, "application/xml");

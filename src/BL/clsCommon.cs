@@ -89,7 +89,7 @@ namespace CalbeRa._5Service.BL
         {
             ResTagDetails clsRespTag = new ResTagDetails();
             bool isValid = true;
-            bool isValid1 = false;
+            bool isRespCodeZero = false;
 
             try
             {
@@ -134,10 +134,10 @@ namespace CalbeRa._5Service.BL
 
                         // Convert.ToInt32 turns a missing respCode (null) into 0, so an absent
                         // code passes this check. Non-numeric text throws, and the catch returns
-                        // false. isValid1 is set only here, and the final check needs it.
+                        // false. isRespCodeZero is set only here, and the final check needs it.
                         if (Convert.ToInt32(clsRespTag.r_respCode).Equals(0))
                         {
-                            isValid1 = true;
+                            isRespCodeZero = true;
                         }
                     }
                     else
@@ -146,7 +146,7 @@ namespace CalbeRa._5Service.BL
                     }
                 }
 
-                if (isValid && isValid1)
+                if (isValid && isRespCodeZero)
                 {
                     XElement TxnStatusReqList = (from xml in xmlPayloadDataElement.Elements("Txn").Elements("Resp").Descendants("TxnStatusReqList") select xml).FirstOrDefault();
                     if (TxnStatusReqList != null && isValid)
@@ -161,7 +161,7 @@ namespace CalbeRa._5Service.BL
 
                 // This block runs whenever respCode was 0, even if the list check above already
                 // failed. A missing errCode on the list also converts to 0 here.
-                if (isValid1)
+                if (isRespCodeZero)
                 {
                     if (Convert.ToInt32(clsRespTag.v_errCode).Equals(0))
                     {
@@ -198,7 +198,7 @@ namespace CalbeRa._5Service.BL
                     }
                 }
 
-                if (isValid && isValid1)
+                if (isValid && isRespCodeZero)
                 {
                     // Only the first TxnList found under any Status is checked. If that TxnList
                     // has no errCode, Equals throws and the catch returns false.
@@ -226,7 +226,7 @@ namespace CalbeRa._5Service.BL
 
             // Both flags must be true. isValid alone can be true after a Status reports SUCCESS
             // even when respCode was not 0.
-            if (!(isValid && isValid1))
+            if (!(isValid && isRespCodeZero))
             {
                 isValid = false;
             }

@@ -787,8 +787,8 @@ namespace CalbeRa._5Service.BL
                                             clsCommon.SaveFileToNotePad(clsSOLRIVIOGlobal.TransactionsPath + ConfigHelper.Config.Seperator + "RespChkTxn", objApi.TollRequestNo.ToString(), objApi.Result);
                                             // When the response cannot be applied, the fallback
                                             // receives the request payload, not the response.
-                                            bool rturl = clsCommon.UpdateTransactionStatus(objApi.Result, strFTxn);
-                                            if (rturl == false)
+                                            bool isUpdated = clsCommon.UpdateTransactionStatus(objApi.Result, strFTxn);
+                                            if (isUpdated == false)
                                             {
                                                 clsCommon.UpdateTransactionStatusIsTagTfd(ReqData, strFTxn);
                                             }
@@ -916,8 +916,8 @@ namespace CalbeRa._5Service.BL
                 {
                     foreach (DataRow dr in dtTransaction.Rows)
                     {
-                        int m = Convert.ToInt32(dr["IsManualFastag"]);
-                        string strTagID = m.Equals(1) ? Convert.ToString(dr["VehicleNumber"]) : Convert.ToString(dr["CARDID"]);
+                        int isManualFastag = Convert.ToInt32(dr["IsManualFastag"]);
+                        string strTagID = isManualFastag.Equals(1) ? Convert.ToString(dr["VehicleNumber"]) : Convert.ToString(dr["CARDID"]);
 
                         GetTagDetails(dr["LaneTransactionNumber"].ToString(), strTagID);
 
@@ -1060,8 +1060,8 @@ namespace CalbeRa._5Service.BL
         public static void MoveViolationImageNH2(string FRImage, string RRImage, string ProfilerFrontImage, string ProfilerImagePath, out bool IsProfilerImage)
         {
             IsProfilerImage = false;
-            string strLineNo = string.Empty;
-            string strLaneDateNH2 = string.Empty;
+            string strShiftNo = string.Empty;
+            string strLaneDate = string.Empty;
             string strLaneNo = string.Empty;
             string strFolderYear = string.Empty;
             string strFolderMonth = string.Empty;
@@ -1076,8 +1076,8 @@ namespace CalbeRa._5Service.BL
                 // catch.
                 if (FRImage.Length == 23)
                 {
-                    strLineNo = FRImage.Substring(5, 1);
-                    strLaneDateNH2 = "20" + FRImage.Substring(10, 2) + "-" + FRImage.Substring(8, 2) + "-" + FRImage.Substring(6, 2);
+                    strShiftNo = FRImage.Substring(5, 1);
+                    strLaneDate = "20" + FRImage.Substring(10, 2) + "-" + FRImage.Substring(8, 2) + "-" + FRImage.Substring(6, 2);
                     strLaneNo = FRImage.Substring(3, 2);
                     strFolderYear = "20" + FRImage.Substring(10, 2);
                     strFolderMonth = FRImage.Substring(8, 2);
@@ -1085,13 +1085,13 @@ namespace CalbeRa._5Service.BL
                 }
                 else
                 {
-                    strLineNo = FRImage.Substring(4, 1);
-                    strLaneDateNH2 = "20" + FRImage.Substring(9, 2) + "-" + FRImage.Substring(7, 2) + "-" + FRImage.Substring(5, 2);
+                    strShiftNo = FRImage.Substring(4, 1);
+                    strLaneDate = "20" + FRImage.Substring(9, 2) + "-" + FRImage.Substring(7, 2) + "-" + FRImage.Substring(5, 2);
                     strLaneNo = FRImage.Substring(2, 2);
                     strFolderYear = "20" + FRImage.Substring(9, 2);
                     strFolderMonth = FRImage.Substring(7, 2);
                 }
-                strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.LPICImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDateNH2 + "/Lane" + strLaneNo + "/Shift(" + strLineNo + ")";
+                strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.LPICImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDate + "/Lane" + strLaneNo + "/Shift(" + strShiftNo + ")";
 
                 bool IsDone = false;
 
@@ -1130,7 +1130,7 @@ namespace CalbeRa._5Service.BL
                 }
                 IsDone = false;
 
-                strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.ICSImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDateNH2 + "/Lane" + strLaneNo + "/Shift(" + strLineNo + ")";
+                strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.ICSImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDate + "/Lane" + strLaneNo + "/Shift(" + strShiftNo + ")";
 
                 // This folder is not checked before the search. If it is missing, GetFiles throws
                 // and the catch ends the method before the profiler step.
@@ -1161,7 +1161,7 @@ namespace CalbeRa._5Service.BL
                 if (ConfigHelper.Config.ProfilerImagePath.Length > 20)
                 {
 
-                    strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.ProfilerImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDateNH2 + "/Lane" + strLaneNo + "/Shift(" + strLineNo + ")";
+                    strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/" + ConfigHelper.Config.ProfilerImage + "/" + strFolderYear + "/" + strFolderMonth + "/" + strLaneDate + "/Lane" + strLaneNo + "/Shift(" + strShiftNo + ")";
                     if (Directory.Exists(strTransactionPath))
                     {
                         fileEntriess = Directory.GetFiles(strTransactionPath, ProfilerFrontImage, SearchOption.AllDirectories);
@@ -1210,34 +1210,34 @@ namespace CalbeRa._5Service.BL
         /// </summary>
         public static void MoveViolationImage(string CCHTRANSACTIONID, string FRImage, string RRImage, string ProfilerFrontImage, string ProfilerImagePath, out bool IsProfilerImage)
         {
-            string strFolderMonth = "";
-            string strLaneDateNH2 = "";
-            string strFolderYear = "";
+            string strLaneNo = "";
+            string strLaneDate = "";
+            string strShiftNo = "";
             IsProfilerImage = false;
             try
             {
                 if (CCHTRANSACTIONID.Length == 18)
                 {
-                    strFolderYear = FRImage.Substring(4, 1);
-                    strLaneDateNH2 = "20" + FRImage.Substring(9, 2) + "-" + FRImage.Substring(7, 2) + "-" + FRImage.Substring(5, 2);
-                    strFolderMonth = FRImage.Substring(2, 2);
+                    strShiftNo = FRImage.Substring(4, 1);
+                    strLaneDate = "20" + FRImage.Substring(9, 2) + "-" + FRImage.Substring(7, 2) + "-" + FRImage.Substring(5, 2);
+                    strLaneNo = FRImage.Substring(2, 2);
                 }
                 else
                 {
-                    strFolderYear = FRImage.Substring(5, 1);
-                    strLaneDateNH2 = "20" + FRImage.Substring(10, 2) + "-" + FRImage.Substring(8, 2) + "-" + FRImage.Substring(6, 2);
-                    strFolderMonth = FRImage.Substring(3, 2);
+                    strShiftNo = FRImage.Substring(5, 1);
+                    strLaneDate = "20" + FRImage.Substring(10, 2) + "-" + FRImage.Substring(8, 2) + "-" + FRImage.Substring(6, 2);
+                    strLaneNo = FRImage.Substring(3, 2);
                 }
-                string dsVPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/Snap/" + strLaneDateNH2 + "/Lane" + strFolderMonth + "/Shift(" + strFolderYear + ")/";
+                string strTransactionPath = ConfigHelper.Config.TransactionImagePath + clsSOLRIVIOGlobal.ProjectName + "/" + clsSOLRIVIOGlobal.PlazaName + "/Snap/" + strLaneDate + "/Lane" + strLaneNo + "/Shift(" + strShiftNo + ")/";
 
                 bool IsDone = false;
 
-                if (!Directory.Exists(dsVPath))
+                if (!Directory.Exists(strTransactionPath))
                 {
-                    Common.WriteLog("Image directory not found of this location =" + dsVPath, true, 5);
+                    Common.WriteLog("Image directory not found of this location =" + strTransactionPath, true, 5);
                     return;
                 }
-                string[] fileEntriess = Directory.GetFiles(dsVPath, FRImage, SearchOption.AllDirectories);
+                string[] fileEntriess = Directory.GetFiles(strTransactionPath, FRImage, SearchOption.AllDirectories);
                 if (fileEntriess.Length > 0)
                 {
                     IsDone = true;
@@ -1257,11 +1257,11 @@ namespace CalbeRa._5Service.BL
                 }
                 if (!IsDone)
                 {
-                    Common.WriteLog("SearchImage " + FRImage + " Image not found on this location =" + dsVPath, true, 5);
+                    Common.WriteLog("SearchImage " + FRImage + " Image not found on this location =" + strTransactionPath, true, 5);
                 }
                 IsDone = false;
 
-                fileEntriess = Directory.GetFiles(dsVPath, RRImage, SearchOption.AllDirectories);
+                fileEntriess = Directory.GetFiles(strTransactionPath, RRImage, SearchOption.AllDirectories);
                 if (fileEntriess.Length > 0)
                 {
                     IsDone = true;
@@ -1280,16 +1280,16 @@ namespace CalbeRa._5Service.BL
                 }
                 if (!IsDone)
                 {
-                    Common.WriteLog("SearchImage " + RRImage + " Image not found on this location =" + dsVPath, true, 5);
+                    Common.WriteLog("SearchImage " + RRImage + " Image not found on this location =" + strTransactionPath, true, 5);
                 }
                 if (ConfigHelper.Config.ProfilerImagePath.Length > 20)
                 {
                     // Profiler images are looked up under the configured ProfilerImagePath plus
                     // the ddMMyyyy/LANEID path built by RequestViolation.
-                    string rcdpath = ConfigHelper.Config.ProfilerImagePath + ProfilerImagePath;
-                    if (Directory.Exists(rcdpath))
+                    string strProfilerFolder = ConfigHelper.Config.ProfilerImagePath + ProfilerImagePath;
+                    if (Directory.Exists(strProfilerFolder))
                     {
-                        fileEntriess = Directory.GetFiles(rcdpath, ProfilerFrontImage, SearchOption.AllDirectories);
+                        fileEntriess = Directory.GetFiles(strProfilerFolder, ProfilerFrontImage, SearchOption.AllDirectories);
                         if (fileEntriess.Length > 0)
                         {
                             foreach (string fileName in fileEntriess)
@@ -1307,12 +1307,12 @@ namespace CalbeRa._5Service.BL
                         }
                         else
                         {
-                            Common.WriteLog("Search Profiler Image " + ProfilerFrontImage + " not found. Loc=" + rcdpath, true, 5);
+                            Common.WriteLog("Search Profiler Image " + ProfilerFrontImage + " not found. Loc=" + strProfilerFolder, true, 5);
                         }
                     }
                     else
                     {
-                        Common.WriteLog("Search Profiler Image: Directory not found. Loc=" + rcdpath, true, 5);
+                        Common.WriteLog("Search Profiler Image: Directory not found. Loc=" + strProfilerFolder, true, 5);
                     }
                 }
 
@@ -1361,9 +1361,9 @@ namespace CalbeRa._5Service.BL
                         // succeeded. Otherwise both placeholders are replaced with empty text.
                         if (IsProfileImage)
                         {
-                            string strpath = "/" + Convert.ToString(dr["AgencyCode"]) + "/Inbound/Images/";
+                            string strProfilerPath = "/" + Convert.ToString(dr["AgencyCode"]) + "/Inbound/Images/";
                             strTxn = strTxn.Replace("$ProfilerImage", Convert.ToString(dr["AVCTransactionNumber"]) + clsSOLRIVIOGlobal.ImageFormat);
-                            strTxn = strTxn.Replace("$ProfilerPath", strpath);
+                            strTxn = strTxn.Replace("$ProfilerPath", strProfilerPath);
                         }
                         else
                         {
