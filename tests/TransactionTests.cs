@@ -12,7 +12,7 @@ using CalbeRa._5Service.Helper;
 
 namespace CalbeRa._5Service.Tests
 {
-    /// <summary>Jobs 2 to 7 and 19: lane transactions to the gateway and their check.</summary>
+    /// <summary>Lane, cash and manual transactions to the gateway, their check, and the certificate branches.</summary>
     public class TransactionTests
     {
         const string Tag = "34161FA82032D69802E3B6C0";
@@ -108,7 +108,7 @@ namespace CalbeRa._5Service.Tests
             }
         }
 
-        /// <summary>An uploaded transaction as job 3 leaves it, its request made five minutes ago.</summary>
+        /// <summary>An uploaded transaction as the tag payment upload leaves it, its request made five minutes ago.</summary>
         static string Uploaded(bool posted)
         {
             long number = TestEnv.Lane(1, Tag, "E200341201");

@@ -15,7 +15,7 @@ namespace CalbeRa._5Service.Tests
         const int Lane = 9;
         const string SftpImages = "/home/plazasftp/Inbound/Images/";
 
-        /// <summary>A lane tag transaction the gateway did not know, as jobs 2 to 5 leave it.</summary>
+        /// <summary>A lane tag transaction the gateway did not know, as the transfer, upload and check transaction leave it.</summary>
         class Failed
         {
             public long Number = TestEnv.NewNumber();
@@ -124,7 +124,7 @@ namespace CalbeRa._5Service.Tests
             TestEnv.Start(new Dictionary<string, string> { ["IsGenerateViolation"] = "0" });
             int waiting = Unsent().Count;
             var t = new Failed();
-            // The violation as job 15 leaves it.
+            // The violation as GenerateViolation leaves it.
             TestEnv.Exec("CALL usp_Fastag_GenerateValidation(@p0, '2')", t.Txnid);
             string snap = ConfigHelper.Config.TransactionImagePath + "Project/Plaza/Snap/" + t.Time.ToString("yyyy-MM-dd") + "/Lane09/Shift(1)/";
             var images = new[] { Write(snap, t.Front), Write(snap, t.Rear), Write(ConfigHelper.Config.ProfilerImagePath + t.Time.ToString("ddMMyyyy") + "/" + Lane, t.Profiler) };
