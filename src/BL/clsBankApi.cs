@@ -694,11 +694,11 @@ namespace CalbeRa._5Service.BL
             HttpClientHandler httpClientHandler = new HttpClientHandler();
             try
             {
-                X509Certificate2 cert = new X509Certificate2(clsSOLRIVIOGlobal.SSLCertificatePath);
-                X509Certificate2 cert1 = new X509Certificate2(clsSOLRIVIOGlobal.RallelorPrivateKey, clsSOLRIVIOGlobal.PrivateKeyPassword);
+                X509Certificate2 sslCert = new X509Certificate2(clsSOLRIVIOGlobal.SSLCertificatePath);
+                X509Certificate2 keyCert = new X509Certificate2(clsSOLRIVIOGlobal.RallelorPrivateKey, clsSOLRIVIOGlobal.PrivateKeyPassword);
 
-                httpClientHandler.ClientCertificates.Add(cert);
-                httpClientHandler.ClientCertificates.Add(cert1);
+                httpClientHandler.ClientCertificates.Add(sslCert);
+                httpClientHandler.ClientCertificates.Add(keyCert);
             }
             catch (Exception ex)
             {

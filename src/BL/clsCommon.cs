@@ -1307,14 +1307,14 @@ namespace CalbeRa._5Service.BL
                 // line.
                 var cert = new X509Certificate2(clsSOLRIVIOGlobal.RallelorPrivateKey, clsSOLRIVIOGlobal.PrivateKeyPassword, X509KeyStorageFlags.Exportable);
 
-                string modulus = cert.PrivateKey.ToXmlString(true);
+                string privateKeyXml = cert.PrivateKey.ToXmlString(true);
 
                 // The key is copied into a provider that is not persisted, so the imported key is
                 // not kept in a machine key container.
                 RSACryptoServiceProvider key = new RSACryptoServiceProvider(2048);
                 key.PersistKeyInCsp = false;
 
-                key.FromXmlString(modulus);
+                key.FromXmlString(privateKeyXml);
 
                 // KeyInfo carries the certificate and its subject name so the receiver can locate
                 // the key that verifies the signature.

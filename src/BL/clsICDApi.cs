@@ -1578,10 +1578,10 @@ namespace CalbeRa._5Service.BL
                     using (StreamReader sr = new StreamReader(fpath))
                     {
                         string all = sr.ReadToEnd();
-                        string tid1 = new string(all.Where(char.IsDigit).ToArray());
-                        if (tid1.Length > 5)
+                        string digits = new string(all.Where(char.IsDigit).ToArray());
+                        if (digits.Length > 5)
                         {
-                            tid = tid1;
+                            tid = digits;
                         }
                     }
                 }
